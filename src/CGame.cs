@@ -416,7 +416,7 @@ public class CGame : MonoBehaviour, ITutorialAllowed, IGame
 		gui.Chat.Reset();
 	}
 
-	public void GuiEvent(CGui.GuiEvent _event, int _param)
+	public void GuiEvent(CGui.GuiEvent _event, int _param = 0)
 	{
 		m_analytics.Track("gui", "gui-event", _event, "param", _param);
 
@@ -560,7 +560,7 @@ public class CGame : MonoBehaviour, ITutorialAllowed, IGame
 
 					if (!IsNonPlayerTurn)
 					{
-						m_tutorial.Trigger(Tutorial.Events.CollectExtraRemoveCube + extraId - 1, 2.0f);
+						m_tutorial.Trigger(Tutorial.Events.Extra2X + extraId - 1, 2.0f);
 					}
 
 					destroyOnLand = RemoveExtra(_rowIdx);
@@ -570,7 +570,7 @@ public class CGame : MonoBehaviour, ITutorialAllowed, IGame
 
 				if (!IsDemoMode)
 				{
-					m_tutorial.Trigger(Session.IsArcadeMode ? Tutorial.Events.InsertCoinArcade : Tutorial.Events.InsertCoinClassic,
+					m_tutorial.Trigger(Session.IsArcadeMode ? Tutorial.Events.EnterArcade : Tutorial.Events.EnterClassic,
 					               2.0f);
 				}
 

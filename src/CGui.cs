@@ -532,6 +532,7 @@ public class CGui : MonoBehaviour
     private void ChangeState(State _state)
     {
         m_state = _state;
+        m_currentButton = null;
         extras.enabled = m_state == State.InGame && isArcadeMode;
     }
 
@@ -551,7 +552,7 @@ public class CGui : MonoBehaviour
             CheckSplashScreen();
 
         // Keyboard menu navigation is only active outside loading and active play.
-        if (CGame.Instance.GetState != CGame.GameState.Loading && CGame.Instance.GetState != CGame.GameState.Ingame)
+        if (CGame.Instance.GetState != CGame.GameState.Logo && CGame.Instance.GetState != CGame.GameState.Ingame)
         {
             if (Keys.IsKeyTriggered(KeyControls.Key.Down))
             {
@@ -649,6 +650,8 @@ public class CGui : MonoBehaviour
     private void GUIButton(float _x, float _y, float _w, float _h, Button _button)
     {
         GuiButton button = m_buttons[_button];
+        if (m_currentButton == null)
+            m_currentButton = button;
         String style = "button";
         // The disabled style is checked last, so it wins over the cursor highlight.
         if (button == m_currentButton && ShowMenuCursor)
@@ -696,7 +699,7 @@ public class CGui : MonoBehaviour
             RenderMain();
             RenderVersion();
         }
-        else if (state == CGame.GameState.Loading)
+        else if (state == CGame.GameState.Logo)
         {
             GUI.DrawTexture(RectCenteredOnScreeen(m_logoSize, m_logoSize), logoTexture);
             GUI.Label(new Rect((Screen.width - 200) / 2.0f, (Screen.height - 24) + 2, 200, 24), Loca.GetStr("l_logo_text"));
@@ -1053,7 +1056,7 @@ public class CGui : MonoBehaviour
 
     private void CheckSplashScreen()
     {
-        if (CGame.Instance.GetState == CGame.GameState.Loading)
+        if (CGame.Instance.GetState == CGame.GameState.Logo)
         {
             PlaySnd();
             CGame.Instance.GuiEvent(GuiEvent.SplashClicked);
