@@ -104,6 +104,8 @@ public class Commands
 			Host.Run(_hold);
 		Host.MouseButton = false;
 		Step();
+		// one more frame, so that the screen shows what the release did
+		Step();
 	}
 
 	static void Tap(Vector3 _world, float _hold)
