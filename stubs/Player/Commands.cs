@@ -68,7 +68,7 @@ public class Commands
 	static void PrintScreen()
 	{
 		foreach (GuiControl c in Host.Controls)
-			Console.WriteLine("{0} \"{1}\" {2:0} {3:0} {4:0} {5:0}", c.kind, c.text, c.rect.x, c.rect.y, c.rect.width, c.rect.height);
+			Console.WriteLine("{0} \"{1}\" {2:0} {3:0} {4:0} {5:0}", c.kind, c.text.Replace("\n", "\\n"), c.rect.x, c.rect.y, c.rect.width, c.rect.height);
 	}
 
 	static void Click(string _arg)
