@@ -339,7 +339,7 @@ namespace FIR
 				public bool HasFieldId(int _id)
 				{
 						for (int x = 0; x < m_field.Width; x++)
-								for (int y = 0; y < m_height; y++)
+								for (int y = 0; y < m_field.GetColumnHeight(x); y++)
 								{
 										if (m_field.GetField(x, y) == _id)
 												return true;

@@ -160,8 +160,10 @@ namespace FIR
 						}
             
 						CheckGameOver();
-            // Runs before the player switches, so the time goes to the player who just moved.
-            m_playerStates[GetCurrentPlayer() - 1].playTime += CurrentTurnDuration;
+            // Runs before the player switches, so the time goes to the player who just moved; once a
+            // turn, as the turn's start only moves when the player changes.
+            if (nextPlayer || m_gameOver)
+                m_playerStates[GetCurrentPlayer() - 1].playTime += CurrentTurnDuration;
 
 						if (IsGameOver == false)
 						{
