@@ -250,8 +250,8 @@ public class NetworkGame
 		string[] moves = _moves.Split(new char[]{ '|' }, StringSplitOptions.RemoveEmptyEntries);
 		if(moves.Length > m_localMoveCount)
 		{
-			// One new move is animated alone. Otherwise the whole list is replayed and only the
-			// last move is animated.
+			// One new move is animated alone. Otherwise the moves not applied yet (the whole list
+			// for a new game) are replayed and only the last move is animated.
 			if(moves.Length - m_localMoveCount == 1)
 			{
 				// Suppresses InsertedInRow and ExtraUsed sends while applying remote moves.
@@ -262,7 +262,7 @@ public class NetworkGame
 			else
 			{
 				m_replayMode = true;
-				for (int i = 0; i < moves.Length; i++)
+				for (int i = m_localMoveCount; i < moves.Length; i++)
 				{
 					var move = moves[i];
 					ApplyMove(move, i < moves.Length-1);
