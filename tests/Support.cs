@@ -15,6 +15,8 @@ using Xunit;
 public static class World
 {
 	static readonly StringBuilder s_output = new StringBuilder();
+	// writes lock this writer, so reads do too
+	static readonly TextWriter s_writer = TextWriter.Synchronized(new StringWriter(s_output));
 	public static readonly int Port;
 
 	static World()
@@ -25,7 +27,7 @@ public static class World
 		probe.Stop();
 		new StandInServer(Port, Path.Combine(AppContext.BaseDirectory, "config")).Start();
 		HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + Port);
-		Console.SetOut(TextWriter.Synchronized(new StringWriter(s_output)));
+		Console.SetOut(s_writer);
 	}
 
 	/// <summary>
@@ -58,7 +60,7 @@ public static class World
 	/// </summary>
 	public static string Output()
 	{
-		lock (s_output)
+		lock (s_writer)
 		{
 			string text = s_output.ToString();
 			s_output.Clear();
