@@ -31,6 +31,15 @@ public static class World
 	}
 
 	/// <summary>
+	/// The server and the proxy come first, before any test makes a web request.
+	/// </summary>
+	[System.Runtime.CompilerServices.ModuleInitializer]
+	internal static void Init()
+	{
+		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(World).TypeHandle);
+	}
+
+	/// <summary>
 	/// A new world with the game's scene, its data in a new folder unless one is given; runs its first frames.
 	/// </summary>
 	public static Commands StartGame(string _data = null)
