@@ -1,11 +1,8 @@
-// Stand-in for the Android Native plugin's banner ads (AdMob): prints what it does and keeps whether
-// the banner shows.
+// Stand-in for the Android Native plugin's banner ads (AdMob): prints what it does.
 using System;
 
 public static class AndroidNative
 {
-	public static bool BannerVisible { get; private set; }
-
 	public static void InitMobileAd(string _adUnitId)
 	{
 		Console.WriteLine("Ads: init " + _adUnitId);
@@ -18,7 +15,6 @@ public static class AndroidNative
 
 	public static void ShowAd(int _id)
 	{
-		BannerVisible = true;
 		Console.WriteLine("Ads: show banner " + _id);
 	}
 
@@ -29,7 +25,6 @@ public static class AndroidNative
 
 	public static void HideAd(int _id)
 	{
-		BannerVisible = false;
 		Console.WriteLine("Ads: hide banner " + _id);
 	}
 }

@@ -4,8 +4,7 @@ using System;
 public enum IOSDialogResult
 {
 	RATED,
-	REMIND,
-	DECLINED
+	REMIND
 }
 
 public class IOSRateUsPopUp : EventDispatcher

@@ -6,24 +6,14 @@ namespace UnityEngine
 {
 	public enum TextAnchor
 	{
-		UpperLeft,
-		UpperCenter,
-		UpperRight,
-		MiddleLeft,
 		MiddleCenter,
-		MiddleRight,
-		LowerLeft,
-		LowerCenter,
-		LowerRight
+		MiddleRight
 	}
 
 	public class GUIContent
 	{
-		public string text;
-
 		public GUIContent(string _text)
 		{
-			text = _text;
 		}
 	}
 

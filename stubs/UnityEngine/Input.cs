@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None = 0,
 		Backspace = 8,
 		Tab = 9,
 		Return = 13,
@@ -53,7 +52,6 @@ namespace UnityEngine
 		public static Gyroscope gyro { get; } = new Gyroscope();
 
 		public static bool GetMouseButtonDown(int _button) => _button == 0 && s_buttonDown;
-		public static bool GetMouseButton(int _button) => _button == 0 && s_button;
 		public static bool GetMouseButtonUp(int _button) => _button == 0 && s_buttonUp;
 		public static bool GetKeyDown(KeyCode _key) => s_keysDown.Contains(_key);
 		public static bool GetKeyUp(KeyCode _key) => s_keysUp.Contains(_key);

@@ -20,7 +20,6 @@ namespace UnityEngine
 		public static Vector2 operator +(Vector2 _a, Vector2 _b) => new Vector2(_a.x + _b.x, _a.y + _b.y);
 		public static Vector2 operator -(Vector2 _a, Vector2 _b) => new Vector2(_a.x - _b.x, _a.y - _b.y);
 		public static Vector2 operator *(Vector2 _a, float _f) => new Vector2(_a.x * _f, _a.y * _f);
-		public static Vector2 operator /(Vector2 _a, float _f) => new Vector2(_a.x / _f, _a.y / _f);
 		public static bool operator ==(Vector2 _a, Vector2 _b) => (_a - _b).magnitude < 1e-5f;
 		public static bool operator !=(Vector2 _a, Vector2 _b) => !(_a == _b);
 		public static implicit operator Vector3(Vector2 _v) => new Vector3(_v.x, _v.y, 0f);
@@ -75,12 +74,8 @@ namespace UnityEngine
 
 		public static Vector3 operator +(Vector3 _a, Vector3 _b) => new Vector3(_a.x + _b.x, _a.y + _b.y, _a.z + _b.z);
 		public static Vector3 operator -(Vector3 _a, Vector3 _b) => new Vector3(_a.x - _b.x, _a.y - _b.y, _a.z - _b.z);
-		public static Vector3 operator -(Vector3 _a) => new Vector3(-_a.x, -_a.y, -_a.z);
 		public static Vector3 operator *(Vector3 _a, float _f) => new Vector3(_a.x * _f, _a.y * _f, _a.z * _f);
-		public static Vector3 operator *(float _f, Vector3 _a) => _a * _f;
 		public static Vector3 operator /(Vector3 _a, float _f) => new Vector3(_a.x / _f, _a.y / _f, _a.z / _f);
-		public static bool operator ==(Vector3 _a, Vector3 _b) => (_a - _b).magnitude < 1e-5f;
-		public static bool operator !=(Vector3 _a, Vector3 _b) => !(_a == _b);
 
 		public static Vector3 Lerp(Vector3 _a, Vector3 _b, float _t) => _a + (_b - _a) * Mathf.Clamp01(_t);
 		public static float Dot(Vector3 _a, Vector3 _b) => _a.x * _b.x + _a.y * _b.y + _a.z * _b.z;
@@ -186,7 +181,6 @@ namespace UnityEngine
 		}
 
 		public static Color white => new Color(1f, 1f, 1f);
-		public static Color red => new Color(1f, 0f, 0f);
 
 		public static Color Lerp(Color _a, Color _b, float _t)
 		{
@@ -233,13 +227,12 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Collider collider;
-		public Vector3 point;
 		public float distance;
 	}
 
 	public struct Resolution
 	{
-		public int width, height, refreshRate;
+		public int width, height;
 	}
 
 	public static class Random
@@ -247,6 +240,5 @@ namespace UnityEngine
 		static readonly System.Random s_random = new System.Random();
 
 		public static int Range(int _min, int _max) => _max > _min ? s_random.Next(_min, _max) : _min;
-		public static float Range(float _min, float _max) => _min + (float)s_random.NextDouble() * (_max - _min);
 	}
 }

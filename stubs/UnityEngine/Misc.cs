@@ -48,7 +48,7 @@ namespace UnityEngine
 				float along = Vector3.Dot(position - _ray.origin, _ray.direction);
 				Vector3 point = _ray.origin + _ray.direction * along;
 				if (along >= 0f && along <= _maxDistance && Vector3.Distance(position, point) <= 0.5f && ((object)_hitInfo.collider == null || along < _hitInfo.distance))
-					_hitInfo = new RaycastHit { collider = collider, point = point, distance = along };
+					_hitInfo = new RaycastHit { collider = collider, distance = along };
 			}
 			return (object)_hitInfo.collider != null;
 		}
@@ -59,7 +59,7 @@ namespace UnityEngine
 		public static int width => 1280;
 		public static int height => 720;
 		public static float dpi => 160f;
-		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+		public static Resolution currentResolution => new Resolution { width = width, height = height };
 	}
 
 	public static class Time
@@ -86,10 +86,8 @@ namespace UnityEngine
 	public enum LogType
 	{
 		Error,
-		Assert,
 		Warning,
-		Log,
-		Exception
+		Log
 	}
 
 	public static class Application
@@ -127,16 +125,11 @@ namespace UnityEngine
 
 	public enum DeviceType
 	{
-		Unknown,
-		Handheld,
-		Console,
 		Desktop
 	}
 
 	public enum NPOTSupport
 	{
-		None,
-		Restricted,
 		Full
 	}
 

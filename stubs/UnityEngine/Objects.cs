@@ -130,10 +130,6 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string _name)
 		{
 			name = _name;
@@ -215,9 +211,6 @@ namespace UnityEngine
 		public override string name { get => m_gameObject.name; set => m_gameObject.name = value; }
 
 		public T GetComponent<T>() where T : Component => m_gameObject.GetComponent<T>();
-		public Component GetComponent(string _type) => m_gameObject.GetComponent(_type);
-		public T GetComponentInChildren<T>() where T : Component => m_gameObject.GetComponentInChildren<T>();
-		public T[] GetComponentsInChildren<T>() where T : Component => m_gameObject.GetComponentsInChildren<T>();
 	}
 
 	public class Behaviour : Component
