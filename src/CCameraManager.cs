@@ -34,8 +34,10 @@ public class CCameraManager : MonoBehaviour
 			{
 				dir = !dir;
 			}
-			// Turns 100 degrees per second about the world y axis through the origin.
-			this.mainCamera.transform.RotateAround(Vector3.zero, Vector3.up, (dir ? 1 : -1) * Time.deltaTime * 100);
+			// Turns 100 degrees per second about the world y axis through the origin, never past the
+			// target, so a long frame cannot step over the stop band.
+			float step = Mathf.Min(Time.deltaTime * 100, Mathf.Abs(diff) > 180 ? 360 - Mathf.Abs(diff) : Mathf.Abs(diff));
+			this.mainCamera.transform.RotateAround(Vector3.zero, Vector3.up, (dir ? 1 : -1) * step);
 
 			this.TriggerCamRotatedEvent();
 
@@ -77,7 +79,7 @@ public class CCameraManager : MonoBehaviour
 		int current = (int)this.mainCamera.transform.eulerAngles.y;
 		float diff = current - _angle;
 		// Targets closer than 45 degrees are ignored and no rotation starts.
-		if (Math.Abs(diff) >= 45)
+		if (Math.Abs(diff) >= 45 && Math.Abs(diff) <= 315)
 		{
 			this.m_rotating = true;
 			this.m_targetAngle = (int)_angle;

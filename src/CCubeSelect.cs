@@ -58,7 +58,7 @@ public class CCubeSelect : MonoBehaviour {
     float  speed        = deltaTime / duration * targetAnimationSpeed;
     
     // Another animation may have replaced Select; its speed is left alone.
-    if (m_animation.Playing == CCubeAnimation.AnimationType.Select)
+    if (m_animation != null && m_animation.Playing == CCubeAnimation.AnimationType.Select)
     {
       m_animation.SetSpeed(speed);
     }

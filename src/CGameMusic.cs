@@ -93,7 +93,8 @@ public class CGameMusic : MonoBehaviour
         else
         {
             m_state = State.FadeOut;
-            m_stateStart = Time.time;
+            // Starts the fade-out from the current volume, which a fade-in may not have raised yet.
+            m_stateStart = Time.time - (1f - audioSource.volume) * durationFadeout;
         }
     }
     

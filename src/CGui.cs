@@ -185,7 +185,7 @@ public class CGui : MonoBehaviour
     private void NetDisconnected(CNetwork.DisconnectReason _code, string _message)
     {
         // A disconnect while in a screen that needs the connection returns to the net menu.
-        if (m_state == State.PvpNetRanking || m_state == State.PvpNetRegister || m_state == State.Options)
+        if (m_state == State.PvpNetRanking || m_state == State.PvpNetRegister || m_state == State.PvpNetOptions)
             ChangeState(State.PvpNet);     
     }
 

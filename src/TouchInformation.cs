@@ -131,6 +131,10 @@ public class TouchInformation
 		// Phase comes straight from the platform touch, so Ended or Canceled is not protected
 		// here.
 		m_phase = _t.phase;
+		if (_t.position != m_endPosition)
+		{
+			m_lastDirection = _t.position - m_endPosition;
+		}
 		m_endPosition = _t.position;
 		m_distanceX = m_endPosition.x - m_startPosition.x;
 		m_distanceY = m_endPosition.y - m_startPosition.y;

@@ -81,6 +81,11 @@ public class GuiInputTests
 		Drag(374, 120, 0, 0);
 		Assert.Equal(new[] { false, true }, seen);
 		Assert.True(toggle.Toggled);
+		// a disabled one ignores its box too
+		toggle.enabled = false;
+		Drag(390, 120, 0, 0);
+		Assert.Equal(2, seen.Count);
+		Assert.True(toggle.Toggled);
 		Assert.Contains(Host.Controls, _c => _c.kind == "toggle" && _c.rect.x == 375 && _c.rect.width == 25);
 	}
 
@@ -124,6 +129,10 @@ public class GuiInputTests
 			directions.Add(ended.GetSwipeDirection());
 		}
 		Assert.Equal(new[] { TouchInformation.ESwipeDirection.Right, TouchInformation.ESwipeDirection.Left, TouchInformation.ESwipeDirection.Up, TouchInformation.ESwipeDirection.Down }, directions);
+		// a finger's drag is extrapolated by half its last step, as the mouse's is
+		TouchInformation finger = new TouchInformation(new Touch { position = new Vector2(100, 100) }, 0);
+		finger.Update(new Touch { position = new Vector2(140, 100), phase = TouchPhase.Moved });
+		Assert.Equal(new Vector2(160, 100), finger.Extrapolate(false));
 	}
 
 	[Fact]

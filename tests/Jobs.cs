@@ -2,6 +2,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -144,6 +146,10 @@ public class Jobs
 		string after = Board(commands);
 		Assert.True(extra == 0 ? after.Contains("cube 5 1 cube player 1") : !after.Contains("cube 0 1 cube player 2"));
 		Assert.Equal(2, CGame.Instance.Session.GetCurrentPlayer());
+		// a cube without an animation is chosen all the same
+		bool chosen = false;
+		new GameObject("bare cube").AddComponent<CCubeSelect>().StartSelect((_cube, _skip) => chosen = true);
+		World.RunUntil(() => chosen, 3f);
 	}
 
 	[Fact]
@@ -323,6 +329,12 @@ public class Jobs
 		World.Do(commands, "wait 0.5");
 		Assert.True(Turn(middle, camera.eulerAngles.y) * turned < -100f);
 		Assert.DoesNotContain("cube ", Board(commands));
+		// after a frame of half a second, a turn of 75 degrees in 50-degree steps still ends on its target
+		Thread.Sleep(500);
+		Host.Frame();
+		int target = ((int)camera.eulerAngles.y + 75) % 360;
+		Assert.True(Task.Run(() => CGame.Instance.cameraManager.RotateTo(target)).Wait(3000));
+		Assert.InRange(Turn(camera.eulerAngles.y, target), -5f, 5f);
 	}
 
 	[Fact]

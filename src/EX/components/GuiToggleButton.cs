@@ -38,9 +38,9 @@ namespace EX.components
 			rect.x = _x + (_w - 25);
 			rect.width = 25;
 			bool toggled = GUI.Toggle(rect, m_toggle, string.Empty);
-			// A checkbox flip becomes a click. DoClick then flips m_toggle, so the stored state
-			// matches the box.
-			if (!clicked && toggled != m_toggle)
+			// A checkbox flip becomes a click on an enabled button. DoClick then flips m_toggle, so
+			// the stored state matches the box.
+			if (!clicked && enabled && toggled != m_toggle)
 				clicked = true;
 
 			if (clicked)
