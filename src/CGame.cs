@@ -240,7 +240,7 @@ public class CGame : MonoBehaviour, ITutorialAllowed, IGame
 
 		m_settings = new SettingsFile();
 
-		m_wasUpdated = (Settings.LastBuild != 99);
+		m_wasUpdated = (Settings.LastBuild != Version.BUILD);
 
 		m_sysId = new SystemID(Settings);
 
@@ -253,7 +253,7 @@ public class CGame : MonoBehaviour, ITutorialAllowed, IGame
 		m_loca = new LocaManager(Application.systemLanguage.ToString(), "loca/");
 		m_tutorial = new Tutorial(tutorialScreen, m_loca, Settings, m_analytics, this);
 
-		Settings.LastBuild = 99;
+		Settings.LastBuild = Version.BUILD;
 
 		Music.Mute(Settings.MusicMuted);
 

@@ -54,7 +54,7 @@ public class CGui : MonoBehaviour
 
     public float playerLabelSpeed = 70;
 
-    readonly String m_versionString = String.Format("v.{0}  ({1:000})", "0.5.2", 99);
+    readonly String m_versionString = String.Format("v.{0}  ({1:000})", FIR.Version.VERSION, FIR.Version.BUILD);
 
     bool m_updateAvailable;
 

@@ -41,7 +41,7 @@ public class KeyControls
         m_keysTriggered.Clear();
         // Fires only when the axis crosses the threshold, using last frame's value, so holding the
         // stick does not repeat.
-        if (Input.GetAxis(AXIS_VERT) < -0.9f && m_axis[Axis.Vertical] > -0.9f)
+        if (Input.GetAxis(AXIS_VERT) < -AXIS_THRESHOLD && m_axis[Axis.Vertical] > -AXIS_THRESHOLD)
             m_keysTriggered.Add(Key.Up);
         if (Input.GetAxis(AXIS_VERT) > AXIS_THRESHOLD && m_axis[Axis.Vertical] < AXIS_THRESHOLD)
             m_keysTriggered.Add(Key.Down);

@@ -128,7 +128,7 @@ public class SessionController
 			bool isExtraValid = this.m_session.GetCurrentExtraCount(FIR.ExtraType.Type.CubePlus1) > 0;
 			if (isExtraValid)
 			{
-				if (!this.m_session.TriggerExtra(0))
+				if (!this.m_session.TriggerExtra((int)FIR.ExtraType.Type.CubePlus1))
 				{
 					EX.Misc.LogError("[AI] trigger extra failed");
 				}
