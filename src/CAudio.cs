@@ -50,10 +50,10 @@ public class CAudio : MonoBehaviour
 		};
 
 		this.m_soundSources = new List<AudioSource>(this.m_soundsSourcesClips.Length);
-		for (int a = 0; a < this.m_soundsSourcesClips.Length; ++a)
+		for (int i = 0; i < this.m_soundsSourcesClips.Length; ++i)
 		{
 			this.m_soundSources.Add(this.gameObject.AddComponent<AudioSource>());
-			this.m_soundSources[a].clip = this.m_soundsSourcesClips[a];
+			this.m_soundSources[i].clip = this.m_soundsSourcesClips[i];
 		}
 	}
 	

@@ -52,10 +52,10 @@ public class CCubeSelect : MonoBehaviour {
   //--------------------------------------------------------------------------------
   public void Update()
   {
-    float  deltaTime    = Time.time - m_selectStart;
+    float  elapsed    = Time.time - m_selectStart;
     // Rises in a straight line from 0 to targetAnimationSpeed over duration: with duration 1 and
     // 10, the speed is 5 after half a second.
-    float  speed        = deltaTime / duration * targetAnimationSpeed;
+    float  speed        = elapsed / duration * targetAnimationSpeed;
     
     // Another animation may have replaced Select; its speed is left alone.
     if (m_animation != null && m_animation.Playing == CCubeAnimation.AnimationType.Select)
@@ -69,7 +69,7 @@ public class CCubeSelect : MonoBehaviour {
     Camera.main.transform.position += Vector3.down * Time.deltaTime * camDownSpeed;
     
 
-    if ((deltaTime > duration))
+    if ((elapsed > duration))
     {
       // The callback runs before StopSelect, because StopSelect clears it.
       m_callback.Invoke(gameObject, false);

@@ -105,17 +105,17 @@ public class CDebugStats : MonoBehaviour
     if (isVisible)
     {
       // The overlay starts halfway down the screen; rows are 20 pixels apart.
-      int  x = Screen.height / 2;
-      GUI.Label(new Rect(10, x, 300, 20), "fps (cur): " + m_fpsText);
-      GUI.Label(new Rect(10, x + 20, 300, 20), "fps (avg): " + m_fpsAverageText);
-      GUI.Label(new Rect(10, x + 40, 300, 20), string.Format("heap (size): {0} k", Misc.GetHeapSize() / 1024));
-      GUI.Label(new Rect(10, x + 60, 300, 20), string.Format("heap (used): {0} k", Misc.GetHeapUsed() / 1024));
-      GUI.Label(new Rect(10, x + 80, 300, 20), string.Format("gcc/s: {0}", m_lastAverageGcCylces));
-      GUI.Label(new Rect(10, x + 100, 300, 20), string.Format("gcc (avg): {0}", m_gcAverageText));
+      int  y = Screen.height / 2;
+      GUI.Label(new Rect(10, y, 300, 20), "fps (cur): " + m_fpsText);
+      GUI.Label(new Rect(10, y + 20, 300, 20), "fps (avg): " + m_fpsAverageText);
+      GUI.Label(new Rect(10, y + 40, 300, 20), string.Format("heap (size): {0} k", Misc.GetHeapSize() / 1024));
+      GUI.Label(new Rect(10, y + 60, 300, 20), string.Format("heap (used): {0} k", Misc.GetHeapUsed() / 1024));
+      GUI.Label(new Rect(10, y + 80, 300, 20), string.Format("gcc/s: {0}", m_lastAverageGcCylces));
+      GUI.Label(new Rect(10, y + 100, 300, 20), string.Format("gcc (avg): {0}", m_gcAverageText));
       for (int gen = 0; gen < GC.MaxGeneration + 1; ++gen)
       {
         // Generation rows start at row 6, right after the six fixed labels.
-        GUI.Label(new Rect(10, x + 20 * (6 + gen), 300, 20), string.Format("gc collections [{0}]: {1}", gen, GC.CollectionCount(gen)));
+        GUI.Label(new Rect(10, y + 20 * (6 + gen), 300, 20), string.Format("gc collections [{0}]: {1}", gen, GC.CollectionCount(gen)));
       }
     }
   }

@@ -1130,10 +1130,10 @@ public class CGame : MonoBehaviour, ITutorialAllowed, IGame
 
 	private void ClearFieldCubes()
 	{
-		for (int i = 0, child = coinOrigin.transform.childCount; i < child; ++i)
+		for (int i = 0, childCount = coinOrigin.transform.childCount; i < childCount; ++i)
 		{
-			Transform go = coinOrigin.transform.GetChild(i);
-			Destroy(go.gameObject);
+			Transform child = coinOrigin.transform.GetChild(i);
+			Destroy(child.gameObject);
 		}
 
 		m_fieldCubes = new Dictionary<int, GameObject>();
@@ -1176,17 +1176,17 @@ public class CGame : MonoBehaviour, ITutorialAllowed, IGame
 
 	public void PlaceTriggers()
 	{
-		for (int i = 0, child = triggers.transform.childCount; i < child; ++i)
+		for (int i = 0, childCount = triggers.transform.childCount; i < childCount; ++i)
 		{
-			Transform go = triggers.transform.GetChild(i);
+			Transform child = triggers.transform.GetChild(i);
 
-			if (go.gameObject.tag == "trigger")
+			if (child.gameObject.tag == "trigger")
 			{
-				int col = go.gameObject.GetComponent<CTrigger>().rowIndex;
+				int col = child.gameObject.GetComponent<CTrigger>().rowIndex;
 				Vector3 pos = GetFieldPos3D(col, 0);
-				go.transform.localPosition = pos;
+				child.transform.localPosition = pos;
 
-				Vector2 now = new Vector2(go.transform.position.x, go.transform.position.z);
+				Vector2 now = new Vector2(child.transform.position.x, child.transform.position.z);
 				Vector2 goal = new Vector2(1.0f, 0.0f);
 
 				m_triggerAngles[col] = 360.0f - Vector2.Angle(now, goal);

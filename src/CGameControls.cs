@@ -148,11 +148,11 @@ public class CGameControls : MonoBehaviour
         Ray ray = Camera.main.ScreenPointToRay( new Vector3( _ti.m_endPosition.x, _ti.m_endPosition.y ) );
         RaycastHit hit;
         // Bit masks, so only one layer is tested per ray.
-        int layer = 1<<LAYER_TRIGGERS;
+        int layerMask = 1<<LAYER_TRIGGERS;
         if( !_trigger )
-            layer = 1<<LAYER_CUBES;
+            layerMask = 1<<LAYER_CUBES;
             
-        if( Physics.Raycast( ray, out hit, float.PositiveInfinity, layer ) )
+        if( Physics.Raycast( ray, out hit, float.PositiveInfinity, layerMask ) )
         {
             return hit.collider.gameObject;
         }
@@ -167,9 +167,9 @@ public class CGameControls : MonoBehaviour
     {
         if( m_touchCurrentObject != _trigger )
         {
-            GameObject tmp = m_touchCurrentObject;
+            GameObject oldObject = m_touchCurrentObject;
             m_touchCurrentObject = _trigger;
-            selectionHoverUpdate( _trigger, tmp, m_mode );
+            selectionHoverUpdate( _trigger, oldObject, m_mode );
         }
     }
     

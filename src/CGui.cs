@@ -128,12 +128,12 @@ public class CGui : MonoBehaviour
         scoreState.Add(new GameSession.PlayerSessionState());
         scoreState.Add(new GameSession.PlayerSessionState());
 
-        float the_minValue = Mathf.Min(Screen.width, Screen.height);
+        float minScreenSide = Mathf.Min(Screen.width, Screen.height);
         
-        float the_minSizeValueOfLogoTexture = Mathf.Min(logoTexture.width, logoTexture.height);
+        float minLogoSide = Mathf.Min(logoTexture.width, logoTexture.height);
         // The logo is fitted to the smaller screen side and never scaled above its own smallest
         // side, with 30 px kept free.
-        m_logoSize = Mathf.Min(the_minValue, the_minSizeValueOfLogoTexture) - 30;
+        m_logoSize = Mathf.Min(minScreenSide, minLogoSide) - 30;
 
         CGame.Instance.controls.input.OnTouchEnd += OnTouchEnd;
         CGame.Instance.controls.input.OnTouchStart += OnTouchStart;
@@ -743,11 +743,11 @@ public class CGui : MonoBehaviour
 
         // Only a win by player 1 shows the achieved time. The time is shown in milliseconds, for
         // example 12.345 s becomes 12345.
-        bool bestScoreBeaten = winner == 1;
+        bool player1Won = winner == 1;
         if (CGame.Instance.Session.IsAiGame && !CGame.Instance.Session.IsArcadeMode)
         {
             string finalScore = string.Empty;
-            if (bestScoreBeaten)
+            if (player1Won)
             {
                 finalScore = string.Format(Loca.GetStr("winner_ai_score"), (int)(CGame.Instance.Session.GetPlayerTime(0) * 1000));
             }
@@ -776,13 +776,13 @@ public class CGui : MonoBehaviour
 
         if (CGame.Instance.Session.ControlMode != GameSession.PlayerControl.Net)
         {
-            float a = (m_currentSettings.gameoverHeight - m_currentSettings.menuButtonHeight - m_currentSettings.gameoverButtonMargin);
+            float buttonY = (m_currentSettings.gameoverHeight - m_currentSettings.menuButtonHeight - m_currentSettings.gameoverButtonMargin);
             if (CGame.Instance.Session.IsAiGame && !CGame.Instance.Session.IsArcadeMode && S4PlayServiceFactory.IsSupported())
             {
-                GUIButton(m_currentSettings.gameoverButtonMargin, a - m_currentSettings.gameoverButtonMargin - m_currentSettings.menuButtonHeight, m_currentSettings.gameoverWidth - m_currentSettings.gameoverButtonMargin * 2, m_currentSettings.menuButtonHeight, Button.GameOverLeaderboard);
+                GUIButton(m_currentSettings.gameoverButtonMargin, buttonY - m_currentSettings.gameoverButtonMargin - m_currentSettings.menuButtonHeight, m_currentSettings.gameoverWidth - m_currentSettings.gameoverButtonMargin * 2, m_currentSettings.menuButtonHeight, Button.GameOverLeaderboard);
             }
-            GUIButton(m_currentSettings.gameoverButtonMargin, a, width, m_currentSettings.menuButtonHeight, Button.GameOver);
-            GUIButton(m_currentSettings.gameoverButtonMargin + m_currentSettings.gameoverWidth / 2, a, width, m_currentSettings.menuButtonHeight, Button.GameOverRetry);
+            GUIButton(m_currentSettings.gameoverButtonMargin, buttonY, width, m_currentSettings.menuButtonHeight, Button.GameOver);
+            GUIButton(m_currentSettings.gameoverButtonMargin + m_currentSettings.gameoverWidth / 2, buttonY, width, m_currentSettings.menuButtonHeight, Button.GameOverRetry);
         }
         else
         {
@@ -930,22 +930,22 @@ public class CGui : MonoBehaviour
             // The row height is measured from the ranking style with sample text, so it follows
             // the skin's font. Row culling, the scroll range and scrolling to the user's rank all
             // depend on this value.
-            float height0 = GUI.skin.GetStyle("label_ranking").CalcHeight(new GUIContent("foooo"), 500);
+            float rowHeight = GUI.skin.GetStyle("label_ranking").CalcHeight(new GUIContent("foooo"), 500);
 
-            m_scrollViewRanking.LineHeight = height0;
+            m_scrollViewRanking.LineHeight = rowHeight;
 
             // This is the number of rows that fit in the view, plus two extra rows to cover rows
             // that are only partly visible. Example: a 245 px view with 24.5 px rows gives 10 + 2
             // = 12 rows.
-            int numEntriesForScroll = (int)(m_scrollViewRanking.Height / height0) + 2;
+            int numEntriesForScroll = (int)(m_scrollViewRanking.Height / rowHeight) + 2;
             // Starts drawing one row above the first visible row, so a partly scrolled top row is
             // still drawn. The value is clamped to zero so the first page never gets a negative
             // start.
-            int listStart = System.Math.Max(0, (int)(m_scrollViewRanking.ScrollPosY / height0) - 1);
+            int listStart = System.Math.Max(0, (int)(m_scrollViewRanking.ScrollPosY / rowHeight) - 1);
 
             // The scroll range is the total list height minus the view height. It is clamped to
             // zero below, so a list shorter than the view does not scroll.
-            m_scrollViewRanking.MaxScrollY = CGame.Instance.network.Ranking.Entries.Count * height0 - m_scrollViewRanking.Height;
+            m_scrollViewRanking.MaxScrollY = CGame.Instance.network.Ranking.Entries.Count * rowHeight - m_scrollViewRanking.Height;
             if (m_scrollViewRanking.MaxScrollY < 0)
                 m_scrollViewRanking.MaxScrollY = 0;
             m_scrollViewRanking.BeginUpdate();
@@ -957,10 +957,10 @@ public class CGui : MonoBehaviour
             {
                 // Rows outside the visible window only reserve their height, so the scroll content
                 // keeps its full length without drawing every label. Each row has the same height,
-                // which keeps index i at y = i * height0.
+                // which keeps index i at y = i * rowHeight.
                 if (i < listStart || i > listStart + numEntriesForScroll)
                 {
-                    GUILayout.Space(height0);
+                    GUILayout.Space(rowHeight);
                 }
                 else
                 {
@@ -1111,12 +1111,12 @@ public class CGui : MonoBehaviour
             GUIStyle style2 = GUI.skin.GetStyle("points2");
             style2.normal.textColor = color1;
 
-            string cpuname = Loca.GetStr("player") + " " + (p1.playerId + 1);
+            string nextName = Loca.GetStr("player") + " " + (p1.playerId + 1);
             if (CGame.Instance.Session.ControlMode == GameSession.PlayerControl.Net)
             {
-                cpuname = CGame.Instance.NetGame.PlayerNames[p1.playerId];
+                nextName = CGame.Instance.NetGame.PlayerNames[p1.playerId];
             }
-            GUI.Label(new Rect(5, 2, width - 10, 30), cpuname, style2);
+            GUI.Label(new Rect(5, 2, width - 10, 30), nextName, style2);
             GUI.Label(new Rect(5, 20, width - 10, 30), String.Format("{0:0,0}", p1.currentScore), style2);
             
             if (p1.currentScoreDelta != 0)
@@ -1188,9 +1188,9 @@ public class CGui : MonoBehaviour
 
         // The turn timer is only shown in net games. In arcade mode the box is doubled in height
         // so the timer fits below the round counter, offset by 47 px.
-        bool showOfflineTimer = CGame.Instance.Session.ControlMode == GameSession.PlayerControl.Net;
+        bool showTimer = CGame.Instance.Session.ControlMode == GameSession.PlayerControl.Net;
 
-        float roundBoxHeight = isArcadeMode && showOfflineTimer? 100 : 50; 
+        float roundBoxHeight = isArcadeMode && showTimer? 100 : 50; 
         GUI.BeginGroup(new Rect(5, 160, width, roundBoxHeight ));
         GUI.Box(new Rect(0, 0, width, roundBoxHeight), String.Empty);
         GUIStyle style = GUI.skin.GetStyle("points");
@@ -1212,10 +1212,10 @@ public class CGui : MonoBehaviour
             GUI.Label(new Rect(5, 22, width - 10, 30), String.Format("<color={0}>{1}</color>/{2}", endColor, currentRound.currentRound + 1, currentRound.roundLimit), style);
         }
 
-        if (showOfflineTimer)
+        if (showTimer)
         {
-            var offsetIdx = isArcadeMode ? 47 : 0;
-            GUI.DrawTexture(new Rect(6, 11 + offsetIdx, clockTexture.width, clockTexture.height), clockTexture);
+            var offsetY = isArcadeMode ? 47 : 0;
+            GUI.DrawTexture(new Rect(6, 11 + offsetY, clockTexture.width, clockTexture.height), clockTexture);
 
             string timer;
             if (secsLeft > 10)
@@ -1223,7 +1223,7 @@ public class CGui : MonoBehaviour
             else
                 timer = String.Format("<color=red>{0}</color>", secsLeft);
             style.fontSize = secsLeft > 10 ? 25 : 30;
-            GUI.Label(new Rect(40, 11 + offsetIdx + 4, 50, 30), timer, "points");
+            GUI.Label(new Rect(40, 11 + offsetY + 4, 50, 30), timer, "points");
             style.fontSize = size;
         }
         

@@ -37,29 +37,29 @@ public class CRoundScoreAnimation : MonoBehaviour
 	{
 		if (targetText.enabled)
 		{
-			var duration = Time.time - m_startTime;
+			var elapsed = Time.time - m_startTime;
 			// scaling
-			if (duration <= durationScaling)
+			if (elapsed <= durationScaling)
 			{
 				// Font size grows linearly from 0 to maxFontSize. For example, with
 				// durationScaling 0.5 and maxFontSize 40, the size is 20 at 0.25s.
-				float fontSize = ((float)duration / durationScaling) * maxFontSize;
+				float fontSize = ((float)elapsed / durationScaling) * maxFontSize;
 				targetText.fontSize = (int)fontSize;
 			}
 
 			// The fade runs during the last durationFadeout seconds of durationShow. With show 2
 			// and fade 0.5 it starts at 1.5s, and at 1.75s alpha is 0.5, halfway to the target.
 			float fadeoutTime = durationShow - durationFadeout;
-			if (duration >= fadeoutTime)
+			if (elapsed >= fadeoutTime)
 			{
-				float time = (duration - fadeoutTime) / durationFadeout;
+				float time = (elapsed - fadeoutTime) / durationFadeout;
 				m_currentColor.a = 1f - time;
 				targetText.material.color = m_currentColor;
 				transform.position = Vector3.Lerp(m_tranformOrigin.pos, targetTransform.position, time);
 				transform.localScale = Vector3.Lerp(m_tranformOrigin.scale, targetTransform.localScale, time);
 			}
 
-			if (duration > durationShow)
+			if (elapsed > durationShow)
 				targetText.enabled = false;
 			// With loop set, the same text restarts in the frame it was hidden.
 			if (!targetText.enabled && loop)

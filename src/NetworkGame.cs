@@ -300,10 +300,10 @@ public class NetworkGame
 				break;
 			case FORWARD_MSG_EXTRA:
 				int lastInsert = int.Parse(parts[1]);
-				FIR.ExtraType.Type reta = (FIR.ExtraType.Type)int.Parse(parts[2]);
+				FIR.ExtraType.Type extraType = (FIR.ExtraType.Type)int.Parse(parts[2]);
 				int x = int.Parse(parts[3]);
 				int y = int.Parse(parts[4]);
-				RemoteExtraUsed(reta, lastInsert, new FIR.FieldPos(x, y), _skipAnimation);
+				RemoteExtraUsed(extraType, lastInsert, new FIR.FieldPos(x, y), _skipAnimation);
 				break;
 		}
 	}
@@ -400,11 +400,11 @@ public class NetworkGame
 			case FIR.ExtraType.Type.RemoveCube:
 				// RemoveCube and Repaint share handling; a missing cube at the position
 				// disconnects.
-				GameObject obj = CGame.Instance.GetFieldCubeAt(_fieldPos);
-				if(obj != null)
+				GameObject cubeToRemove = CGame.Instance.GetFieldCubeAt(_fieldPos);
+				if(cubeToRemove != null)
 				{
 					CGame.Instance.RotateCameraToRow(_fieldPos.x, true);
-					CGame.Instance.StartCubeSelect(obj, _skipAnimation);
+					CGame.Instance.StartCubeSelect(cubeToRemove, _skipAnimation);
 				}
 				else
 				{
@@ -412,11 +412,11 @@ public class NetworkGame
 				}
 				break;
 			case FIR.ExtraType.Type.Repaint:
-				GameObject obj2 = CGame.Instance.GetFieldCubeAt(_fieldPos);
-				if(obj2 != null)
+				GameObject cubeToRepaint = CGame.Instance.GetFieldCubeAt(_fieldPos);
+				if(cubeToRepaint != null)
 				{
 					CGame.Instance.RotateCameraToRow(_fieldPos.x, true);
-					CGame.Instance.StartCubeSelect(obj2, _skipAnimation);
+					CGame.Instance.StartCubeSelect(cubeToRepaint, _skipAnimation);
 				}
 				else
 				{

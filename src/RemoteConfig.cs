@@ -114,11 +114,11 @@ public class RemoteConfig
 			Dictionary<int, string> serverInfo = new Dictionary<int, string>();
 			foreach (KeyValuePair<string, string> kvp in svrList)
 			{
-				int i;
-				if(int.TryParse(kvp.Key, out i) && !string.IsNullOrEmpty(kvp.Value)) {
+				int id;
+				if(int.TryParse(kvp.Key, out id) && !string.IsNullOrEmpty(kvp.Value)) {
 					// A duplicate key keeps the later value; entries with an empty address are
 					// skipped.
-					serverInfo[i] = kvp.Value;
+					serverInfo[id] = kvp.Value;
 				}
 			}
 			return serverInfo;
@@ -133,12 +133,12 @@ public class RemoteConfig
 			// The random value picks a slot in the id list, e.g. rand 7 with 3 ids picks index 1;
 			// a negative rand gives a negative index.
 			int serverKeyIdx = _rnd % _ids.Count;
-			int serverIdx = _ids[serverKeyIdx];
+			int serverId = _ids[serverKeyIdx];
 
 			// An id with no matching address falls back to the default, as does an empty or
 			// missing list.
-			if(_servers != null && _servers.ContainsKey(serverIdx)) {
-				return _servers[serverIdx];
+			if(_servers != null && _servers.ContainsKey(serverId)) {
+				return _servers[serverId];
 			}
 		}
 

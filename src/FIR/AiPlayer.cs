@@ -129,7 +129,7 @@ namespace FIR
 
 		private ThreadResult ThreadFunc()
 		{
-			int preCgcCycles = GC.CollectionCount(0);
+			int startGcCycles = GC.CollectionCount(0);
 
 			Stopwatch stopWatch = new Stopwatch();
 			stopWatch.Start();
@@ -146,8 +146,8 @@ namespace FIR
 			stopWatch.Stop();
 
 			// Counts generation-0 collections during the search for the analytics event.
-			int postGcCycles = GC.CollectionCount(0) - preCgcCycles;
-			return new ThreadResult(stopWatch.ElapsedMilliseconds, postGcCycles, choice);
+			int gcCycles = GC.CollectionCount(0) - startGcCycles;
+			return new ThreadResult(stopWatch.ElapsedMilliseconds, gcCycles, choice);
 		}
 	}
 }

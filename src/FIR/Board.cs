@@ -164,8 +164,8 @@ namespace FIR
 				public void FindCombos()
 				{
 						// for updating purposes, we need to clear the content first
-						foreach (var dummy in m_combos)
-								dummy.Value.Clear();
+						foreach (var players in m_combos)
+								players.Value.Clear();
 
 						m_comboIsRing.Clear();
 						for (int i = 0; i < m_height; i++)
@@ -400,8 +400,8 @@ namespace FIR
 						List<int> columnFreeForExtra = new List<int>();
 						for (int col = 0; col < m_field.Width; col++)
 						{
-								bool hasSpace = m_field.GetColumnHeight(col) > 0;
-								if (hasSpace || _includeEmptys)
+								bool hasCubes = m_field.GetColumnHeight(col) > 0;
+								if (hasCubes || _includeEmptys)
 								{
 										if (CanInsertInRow(col) && !HasExtra(col))
 												columnFreeForExtra.Add(col);

@@ -73,13 +73,13 @@ namespace FIR
 				/// </summary>
 				public void Remove(int _x, int _y)
 				{
-						short column = GetColumnHeight(_x);
-						if (column == 0) return;
-						if (_y != column - 1)
+						short columnHeight = GetColumnHeight(_x);
+						if (columnHeight == 0) return;
+						if (_y != columnHeight - 1)
 						{
-								int col = GetFieldIdx(_x, 0);
-								for (int i = _y; i < column - 1; i++)
-										m_field[col + i] = m_field[col + i + 1];
+								int columnStart = GetFieldIdx(_x, 0);
+								for (int i = _y; i < columnHeight - 1; i++)
+										m_field[columnStart + i] = m_field[columnStart + i + 1];
 						}
 						m_field[_x]--;
 						m_usedFields--;

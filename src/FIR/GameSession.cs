@@ -418,8 +418,8 @@ namespace FIR
 								return; // only think about next extra all so often
 
 						rand = m_rand.Next() % 100;
-						bool condition = rand < EXTRA_IN_EMPTY_COL;
-						var columns = m_board.GetColumnsForExtras(condition);
+						bool includeEmpty = rand < EXTRA_IN_EMPTY_COL;
+						var columns = m_board.GetColumnsForExtras(includeEmpty);
 						if (columns.Count > 0)
 						{
 								rand = m_rand.Next() % columns.Count;

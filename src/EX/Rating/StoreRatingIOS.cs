@@ -40,11 +40,11 @@ namespace EX.Rating
 				// The listener is removed before reading the result so a reused popup cannot
 				// report twice.
 				pop.removeEventListener("complete", this.OnRatePopUpClose);
-				IOSDialogResult r = (IOSDialogResult)_e.data;
+				IOSDialogResult result = (IOSDialogResult)_e.data;
 				// Only a "remind" answer leaves the rating as not yet asked, so the prompt can
 				// come back.
-				m_settings.AskedRating = (r != IOSDialogResult.REMIND);
-				m_settings.OpenedRating = (r == IOSDialogResult.RATED);
+				m_settings.AskedRating = (result != IOSDialogResult.REMIND);
+				m_settings.OpenedRating = (result == IOSDialogResult.RATED);
 			}
 		}
 	}
