@@ -91,8 +91,7 @@ public class CAudio : MonoBehaviour
 	
 	public void PlayOneShotClip(SoundClip _snd)
 	{
-		int sndId = (int) _snd;
 		// A one-shot clip plays at the origin on a temporary source and cannot be stopped.
-		AudioSource.PlayClipAtPoint(this.m_sounds[sndId], Vector3.zero);
+		AudioSource.PlayClipAtPoint(this.m_sounds[(int) _snd], Vector3.zero);
 	}
 }

@@ -639,9 +639,7 @@ public class CGame : MonoBehaviour, ITutorialAllowed, IGame
 			return null;
 		}
 
-		GameObject cube = m_fieldCubes[pos];
-
-		return cube;
+		return m_fieldCubes[pos];
 	}
 
 	public void ChangeStateGameOver(int _winner)
@@ -730,8 +728,7 @@ public class CGame : MonoBehaviour, ITutorialAllowed, IGame
 			audioSystem.PlayOneShotClip(CAudio.SoundClip.Repaint);
 		}
 
-		CCube c = cube.GetComponent<CCube>();
-		c.SwapAsset(playerCubeAssets);
+		cube.GetComponent<CCube>().SwapAsset(playerCubeAssets);
 	}
 
 	public void CubeExplode(int _x, int _y, bool _skipAnimation)
@@ -760,8 +757,7 @@ public class CGame : MonoBehaviour, ITutorialAllowed, IGame
 
 				m_fieldCubes[PositionHash(_x, yy - 1)] = cubeUp;
 
-				CCube cv = cubeUp.GetComponent<CCube>();
-				cv.StartFallToField(_x, yy - 1, targetPos, null, _skipAnimation);
+				cubeUp.GetComponent<CCube>().StartFallToField(_x, yy - 1, targetPos, null, _skipAnimation);
 			}
 			else
 			{

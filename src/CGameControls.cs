@@ -222,9 +222,7 @@ public class CGameControls : MonoBehaviour
                 // The trigger under the finger at release is the one selected, not the one touched
                 // first.
                 GameObject go = RayTest( _ti, true );
-                bool wrongTrigger= go != null && IsMode( ControlMode.Trigger );
-                
-                if( wrongTrigger )
+                if( go != null && IsMode( ControlMode.Trigger ) )
                 {
                     selectEvent( go, null, m_mode );
                 }

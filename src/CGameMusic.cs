@@ -57,8 +57,7 @@ public class CGameMusic : MonoBehaviour
             if( timeDelta <= durationFadein )
             {
                 // Linear ramp: half way through a 2 second fade-in the volume is 0.5.
-                float volumeLevel = timeDelta / durationFadein;
-                audioSource.volume = volumeLevel;
+                audioSource.volume = timeDelta / durationFadein;
             }
             else
             {
@@ -71,8 +70,7 @@ public class CGameMusic : MonoBehaviour
             float timeDelta = Time.time - m_stateStart;
             if( timeDelta <= durationFadeout )
             {
-                float volumeLevel = timeDelta / durationFadeout;
-                audioSource.volume = 1f-volumeLevel;
+                audioSource.volume = 1f - timeDelta / durationFadeout;
             }
             else
             {

@@ -889,7 +889,7 @@ public class CGui : MonoBehaviour
                 GUI.Label(new Rect(0, 28, width, bh), String.Format(Loca.GetStr("l_user"), CGame.Instance.network.LocalUser.Name));
             }
 
-            pos = (float) ypos + bh + m_currentSettings.menuNetTopSpacing;
+            pos = ypos + bh + m_currentSettings.menuNetTopSpacing;
             
             if (CGame.Instance.network.LoggedIn)
             {
@@ -912,8 +912,7 @@ public class CGui : MonoBehaviour
             GUIStyle ts = "textfield";
             // The username is limited to 10 characters by the text field.
             m_username = GUI.TextField(new Rect(10, pos + (bh + spacing) * 0, m_currentSettings.menuButtonWidth - 5, bh), m_username, 10, ts);
-            Rect rect2 = new Rect(10, pos + (bh + spacing) * 1, m_currentSettings.menuButtonWidth - 5, bh);
-            m_pwd = GUI.PasswordField(rect2, m_pwd, '*', ts);
+            m_pwd = GUI.PasswordField(new Rect(10, pos + (bh + spacing) * 1, m_currentSettings.menuButtonWidth - 5, bh), m_pwd, '*', ts);
             GUIButton(10, pos + (bh + spacing) * 2, w, bh, Button.PvpNetRegLogin);
             // Only guests can create an account here. A logged-in account can only log in.
             if (CGame.Instance.network.LocalUser.Guest)

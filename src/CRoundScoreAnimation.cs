@@ -43,7 +43,7 @@ public class CRoundScoreAnimation : MonoBehaviour
 			{
 				// Font size grows linearly from 0 to maxFontSize. For example, with
 				// durationScaling 0.5 and maxFontSize 40, the size is 20 at 0.25s.
-				float fontSize = ((float)elapsed / durationScaling) * maxFontSize;
+				float fontSize = (elapsed / durationScaling) * maxFontSize;
 				targetText.fontSize = (int)fontSize;
 			}
 

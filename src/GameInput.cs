@@ -25,7 +25,7 @@ public class GameInput : MonoBehaviour
 
 	private void UpdateMouse()
 	{
-		Vector2 position = (Vector2) Input.mousePosition;
+		Vector2 position = Input.mousePosition;
 		if (Input.GetMouseButtonDown(0))
 		{
 			m_mouse = new TouchInformation(position, m_nextId++, 0);

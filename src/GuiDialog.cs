@@ -37,8 +37,7 @@ public class GuiDialog
 		int btWidth = (300 / m_buttons.Length) - 10;
 		for (int idx = 0; idx < m_buttons.Length; ++idx)
 		{
-			int weLookOfTheAppleLater = (300 / m_buttons.Length) * idx;
-			int xBt = weLookOfTheAppleLater + 5;
+			int xBt = (300 / m_buttons.Length) * idx + 5;
 			if (GUI.Button(new Rect(xBt, 148f, btWidth, 50f), m_buttons[idx]))
 			{
 				// Without a callback any button closes the dialog. With one, the callback decides

@@ -289,8 +289,7 @@ public class NetworkGame
 		switch(parts[0])
 		{
 			case FORWARD_MSG_INSERT:
-				bool ok = CGame.Instance.TriggerRow(int.Parse(parts[1]), _skipAnimation);
-				if(!ok)
+				if(!CGame.Instance.TriggerRow(int.Parse(parts[1]), _skipAnimation))
 				{
 					m_net.Disconnect();
 				}

@@ -94,8 +94,7 @@ public class RemoteConfig
 				foreach (string server in serverArray)
 				{
 					int val;
-					bool ok = int.TryParse(server, out val);
-					if (ok)
+					if (int.TryParse(server, out val))
 					{
 						serverIds.Add(val);
 					}

@@ -60,7 +60,7 @@ public class SessionController
 		m_host = _host;
 		this.m_board = new Board((uint)_fieldWidth, 6, 4, _arcade ? _fieldWidth : 4);
 		// The counter only advances outside demo mode, which always uses session id 0.
-		this.m_session = new GameSession(m_game, _arcade, m_board, _control, (uint)(m_game.IsDemoMode ? 0 : m_sessionIds++), _rndSeed);
+		this.m_session = new GameSession(m_game, _arcade, m_board, _control, m_game.IsDemoMode ? 0 : m_sessionIds++, _rndSeed);
 		
 		// no full demo mode, nobody cares. WORKAROUND
 		if(_control == GameSession.PlayerControl.Ai)

@@ -302,8 +302,7 @@ namespace FIR
 				{
 						if (m_isArcadeMode && m_currentPlayer > 0)
 						{
-								var list = m_extras[m_currentPlayer - 1];
-								return list[(int)_type];
+								return m_extras[m_currentPlayer - 1][(int)_type];
 						}
 
 						return 0;

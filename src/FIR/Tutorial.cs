@@ -92,8 +92,7 @@ namespace FIR
 
 		private void Persist()
 		{
-			int r = GetIntFromBitArray(this.m_tutorialsDone);
-			this.m_settings.Tutorial = r;
+			this.m_settings.Tutorial = GetIntFromBitArray(this.m_tutorialsDone);
 		}
 
 		private void OnTutorialClose()
