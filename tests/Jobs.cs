@@ -1,4 +1,4 @@
-// One test a job of shared/PLAN.md: the game started as the start does it and driven by the user's commands.
+// One test for each thing the game does: the game started as the start does it and driven by the user's commands.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Job 6 (online) through the game's net menu, against the server stand-in; a second CNetwork on the same loop plays the other side.
+// Online play through the game's net menu, against the server stand-in; a second CNetwork on the same loop plays the other side.
 using System;
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Stand-in for the user at the device: the start's typed commands (shared/PLAN.md), each given as the engine's input.
+// Stand-in for the user at the device: the start's typed commands, each given as the engine's input.
 using System;
 using System.Globalization;
 using UnityEngine;
