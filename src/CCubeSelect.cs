@@ -52,7 +52,7 @@ public class CCubeSelect : MonoBehaviour {
   //--------------------------------------------------------------------------------
   public void Update()
   {
-    float  elapsed    = Time.time - m_selectStart;
+    float  elapsed      = Time.time - m_selectStart;
     // Rises in a straight line from 0 to targetAnimationSpeed over duration: with duration 1 and
     // 10, the speed is 5 after half a second.
     float  speed        = elapsed / duration * targetAnimationSpeed;
